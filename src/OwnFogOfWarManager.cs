@@ -120,10 +120,10 @@ public class OwnFogOfWarManager : MonoBehaviour
 		var r = (radius * _pixelsPerUnit);
 		var sqrPixelsPerUnit = r * r;
 		var sqrBorder = (r + borderRadius) * (r + borderRadius);
-		for (int y = -r; y <= r; y++)
+		for (int y = -r - borderRadius; y <= r + borderRadius; y++)
 		{
 			var ySqr = y*y;
-			for (int x=-r; x <= r; x++)
+			for (int x=-r - borderRadius; x <= r + borderRadius; x++)
 			{
 				var distance = x*x+ySqr;
 				if (distance < sqrPixelsPerUnit)
