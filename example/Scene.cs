@@ -107,7 +107,7 @@ areaEffect ParticleSystemAutoDestroy AreaOfEffect";
 		Set("gamePausedText", "text", "PAUSED");
 		Set("gameSpeedButton", "text", "Normal");
 		Find("camera").transform.position = new Vector3(0, 0, -10);
-		Find("fog").layer = 8;
+		Find("fog").layer = 8; // the FogOfWar layer
 		Find("fog").transform.localScale = new Vector3(20, 20, 1);
 		Set("fog", "material", new Material());
 		Set("fog", "updateTime", 0.5f);

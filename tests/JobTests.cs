@@ -266,7 +266,7 @@ public class JobTests : IDisposable
 		Assert.True(Shown("messageFeedbackSent") && !Shown("SurveyItem(Clone)"));
 		Start();
 		Run("click cloudButton", "wait 1");
-		Assert.False(Engine.Objects.Any(o => o.name == "SurveyItem(Clone)"));
+		Assert.DoesNotContain(Engine.Objects, o => o.name == "SurveyItem(Clone)");
 	}
 
 	[Fact]
