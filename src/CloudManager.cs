@@ -184,7 +184,7 @@ public class CloudManager : MonoBehaviour, CloudAccount.CloudCallback, SurveySer
 	void AutoLogin() {
 		// The creds file holds "email,token", encrypted with the device identifier. A null result
 		// means there is no saved login, so the register panel is shown. The file is written in
-		// onLoginReceived and deleted on logout.
+		// onLoginReceived and deleted on logout or when the server refuses its token.
 		string emailAndTokenData = Utils.getStringFromFile(Application.persistentDataPath + "/creds.bin", encryptionKey);
 
 		if (emailAndTokenData != null) {
@@ -205,7 +205,7 @@ public class CloudManager : MonoBehaviour, CloudAccount.CloudCallback, SurveySer
 	#region Cloud callbacks
 	/// <summary>
 	/// A successful register immediately logs in with the returned token and unlocks the cloud-save
-	/// reward.
+	/// reward. Waiting then stays set until that login's callbacks clear it.
 	/// </summary>
 	public void onRegisterReceived(bool success, bool exists, bool networkError, string nextToken) {
 		if (success) {
@@ -216,6 +216,7 @@ public class CloudManager : MonoBehaviour, CloudAccount.CloudCallback, SurveySer
 
 			DeactivateAllMessages();
 			messageRegisterSuccessful.SetActive(true);
+			return;
 		} 
 		else if (exists) {
 			DeactivateAllMessages();
@@ -270,8 +271,10 @@ public class CloudManager : MonoBehaviour, CloudAccount.CloudCallback, SurveySer
 			cloud.listSlots();
 		} 
 		else if (usedToken) {
-			loggedInEdit.text = emailString;
-			statusEdit.GetComponent<Localize>().SetTerm( "Waiting" );
+			// The saved token was refused: it is dropped, so the next start does not try it again.
+			System.IO.File.Delete(Application.persistentDataPath + "/creds.bin");
+			loggedInEdit.text = string.Empty;
+			statusEdit.GetComponent<Localize>().SetTerm( "NotLoggedIn" );
 			SetNotLoggedInButtonsActive();
 
 			OnClickLogInSidePanel();
@@ -434,6 +437,9 @@ public class CloudManager : MonoBehaviour, CloudAccount.CloudCallback, SurveySer
 		SetSidePanelButtonColors();
 
 		SetNotLoggedInButtonsActive();
+		loggedInEdit.text = string.Empty;
+		statusEdit.GetComponent<Localize>().SetTerm( "NotLoggedIn" );
+		allowSpamToggle.gameObject.SetActive(false);
 
 		if (System.IO.File.Exists(Application.persistentDataPath + "/creds.bin")) {
 			System.IO.File.Delete(Application.persistentDataPath + "/creds.bin");
@@ -514,6 +520,7 @@ public class CloudManager : MonoBehaviour, CloudAccount.CloudCallback, SurveySer
 
 		cloud.forgotPassword(emailString);
 		
+		waiting = true;
 		SetWaitingUISettings();
 	}
 
@@ -587,6 +594,7 @@ public class CloudManager : MonoBehaviour, CloudAccount.CloudCallback, SurveySer
 		}
 
 		cloud.setAllowSpam(true);
+		waiting = true;
 		SetWaitingUISettings();
 	}
 

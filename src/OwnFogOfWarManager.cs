@@ -125,12 +125,15 @@ public class OwnFogOfWarManager : MonoBehaviour
 			var ySqr = y*y;
 			for (int x=-r - borderRadius; x <= r + borderRadius; x++)
 			{
+				// Columns past the left or right edge are skipped, so the circle never wraps into the next row.
+				if (originX + x < 0 || originX + x >= _textureSize)
+					continue;
 				var distance = x*x+ySqr;
 				if (distance < sqrPixelsPerUnit)
 				{
 					var pos = (originY + y)*_textureSize+originX+x;
 					// Check if inside array to avoid errors
-					if(pos < _pixels.Length && pos > 0)
+					if(pos < _pixels.Length && pos >= 0)
 					{
 							_pixels[pos] = clearColor;
 					}
@@ -139,7 +142,7 @@ public class OwnFogOfWarManager : MonoBehaviour
 				{
 					var pos = (originY + y)*_textureSize+originX+x;
 					// Check if inside array to avoid errors
-					if(pos < _pixels.Length && pos > 0)
+					if(pos < _pixels.Length && pos >= 0)
 					{
 						// Border only covers fog, never a cleared area of another revealer.
 						if(_pixels[pos] == _fogOfWarColor)

@@ -153,7 +153,7 @@ public class JobTests : IDisposable
 		Start();
 		Run("click cloudButton", "wait 1");
 		Assert.True(Shown("loginSection") && Shown("messageLoginFailed"));
-		Assert.Equal("a@b.c", Text("loggedInEdit"));
+		Assert.Equal("", Text("loggedInEdit"));
 	}
 
 	[Fact]
@@ -315,6 +315,10 @@ public class JobTests : IDisposable
 		Run("place revealer1 0 0", "click pauseButton", "wait 1");
 		Assert.Equal(new Color(0, 0, 0, 0), Pixel(256, 256));
 		Assert.Equal(new Color(0, 0, 0, 1), Pixel(152, 308));
+		// At pixel (9, 308) the circle runs past the left edge, which must not clear the row below's right end.
+		Run("place revealer1 -9.5 2", "wait 1");
+		Assert.Equal(new Color(0, 0, 0, 0), Pixel(0, 308));
+		Assert.Equal(new Color(0, 0, 0, 1), Pixel(502, 307));
 	}
 
 	[Fact]
