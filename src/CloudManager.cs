@@ -271,11 +271,9 @@ public class CloudManager : MonoBehaviour, CloudAccount.CloudCallback, SurveySer
 			cloud.listSlots();
 		} 
 		else if (usedToken) {
-			// The saved token was refused: it is dropped, so the next start does not try it again.
-			System.IO.File.Delete(Application.persistentDataPath + "/creds.bin");
-			loggedInEdit.text = string.Empty;
-			statusEdit.GetComponent<Localize>().SetTerm( "NotLoggedIn" );
-			SetNotLoggedInButtonsActive();
+			// A refused saved token counts as a logout, which also deletes the creds file, so the
+			// next start does not try it again.
+			OnClickLogOutSidePanel();
 
 			OnClickLogInSidePanel();
 
