@@ -197,7 +197,7 @@ public class GameStats : MonoBehaviour
         researchTreeAdvancedTurretsUnlocked = savedGameStats.researchTreeAdvancedTurretsUnlocked;
         researchTreeAdvancedTurrets2Unlocked = savedGameStats.researchTreeAdvancedTurrets2Unlocked;
 
-        unitBonus1Unlocked = savedGameStats.unitBonus1Unlocked; ;
+        unitBonus1Unlocked = savedGameStats.unitBonus1Unlocked;
         unitBonus2Unlocked = savedGameStats.unitBonus2Unlocked;
 
         cashBonus1Unlocked = savedGameStats.cashBonus1Unlocked;
