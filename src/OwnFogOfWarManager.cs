@@ -46,7 +46,7 @@ public class OwnFogOfWarManager : MonoBehaviour
 		
 		meshRenderer.sortingOrder = -1;
 
-		var material = null as Material;
+		Material material = null;
 		if (meshRenderer != null)
 			material = meshRenderer.material;
 		if(material == null)
@@ -118,7 +118,7 @@ public class OwnFogOfWarManager : MonoBehaviour
 		// Radius is in world units, border in pixels: radius 3 at 26 per unit gives 78, border 4
 		// extends the ring to 82.
 		var r = (radius * _pixelsPerUnit);
-		var sqrPixelsPerUnit = r * r;
+		var sqrRadius = r * r;
 		var sqrBorder = (r + borderRadius) * (r + borderRadius);
 		for (int y = -r - borderRadius; y <= r + borderRadius; y++)
 		{
@@ -129,7 +129,7 @@ public class OwnFogOfWarManager : MonoBehaviour
 				if (originX + x < 0 || originX + x >= _textureSize)
 					continue;
 				var distance = x*x+ySqr;
-				if (distance < sqrPixelsPerUnit)
+				if (distance < sqrRadius)
 				{
 					var pos = (originY + y)*_textureSize+originX+x;
 					// Check if inside array to avoid errors
